@@ -351,7 +351,7 @@ namespace IronSoftware
         }
 
         /// <summary>
-        /// Checks the debug output mode; no debug output window is written to.
+        /// Writes the ouput to the debug output window
         /// </summary>
         /// <param name="message"></param>
         private static void WriteMessageToDebug(string? message)
@@ -360,17 +360,33 @@ namespace IronSoftware
             {
                 return; //Not in debug mode
             }
+
+            System.Diagnostics.Debug.WriteLine(message);
         }
 
         /// <summary>
-        /// This field keeps one instance alive for the life of the type. Its finalizer writes the
-        /// shut-down line when the runtime collects it, usually as the process ends.
+        /// This field keeps one instance alive for the life of the type. It writes the shut-down
+        /// line once as the process exits, or from its finalizer on a runtime that collects it first.
         /// </summary>
         private static readonly StaticDestructor _finalizer = new();
 
         private sealed class StaticDestructor 
         {
+            public StaticDestructor()
+            {
+                AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+                {
+                    GC.SuppressFinalize(this);
+                    WriteShutDown();
+                };
+            }
+
             ~StaticDestructor()
+            {
+                WriteShutDown();
+            }
+
+            private static void WriteShutDown()
             {
                 // Last log message of the package by convention.
                 Logger.WriteMessageToFile($"---------- Application Shut Down ----------");
