@@ -351,7 +351,7 @@ namespace IronSoftware
         }
 
         /// <summary>
-        /// Writes the ouput to the debug output window
+        /// Writes the output to the debug output window
         /// </summary>
         /// <param name="message"></param>
         private static void WriteMessageToDebug(string? message)
