@@ -119,10 +119,10 @@ namespace IronSoftware
                     }
                     else if (Directory.Exists(LogFilePath))
                     {
-                        DirectoryInfo dummyDirectoryInfo = new(LogFilePath);
+                        DirectoryInfo directoryInfo = new(LogFilePath);
 
                         //Delete every log file
-                        foreach (FileInfo fileInfo in dummyDirectoryInfo.EnumerateFiles("*.log", SearchOption.AllDirectories))
+                        foreach (FileInfo fileInfo in directoryInfo.EnumerateFiles("*.log", SearchOption.AllDirectories))
                         {
                             try
                             {
