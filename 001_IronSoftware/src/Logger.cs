@@ -388,7 +388,7 @@ namespace IronSoftware
             private static void WriteShutDown()
             {
                 // Last log message of the package by convention.
-                Logger.WriteMessageToFile($"---------- Application Shut Down ----------");
+                Logger.WriteMessageToFile("---------- Application Shut Down ----------");
             }
         }
 
